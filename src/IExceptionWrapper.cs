@@ -1,0 +1,15 @@
+using System;
+using Melmedex.Utilities.Interop;
+
+namespace Melmedex.DataInterfaces
+{
+    /// <summary>
+    /// Handle exceptions in the interop layer.
+    /// </summary>
+    public interface IExceptionWrapper : IDisposable
+    {
+        string GetExceptionMessage();
+        IntPtr GetExceptionHandler();
+        void CleanExceptionMessage();
+    }
+}
