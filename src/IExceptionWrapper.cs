@@ -1,5 +1,4 @@
 using System;
-using Melmedex.Utilities.Interop;
 
 namespace Melmedex.DataInterfaces
 {

@@ -1,10 +1,6 @@
 using System;
 using Melmedex.Common.Interop;
 using Melmedex.Common.Interop.AnsStdObjects;
-using Melmedex.Common.Interop.BaseFramework;
-using Melmedex.Common.Interop.Hydra;
-using Melmedex.Common.Interop.HydraComponentSystem;
-using Melmedex.Common.Interop.HydraCore;
 using Melmedex.Common.Interop.HydraMesh;
 using Melmedex.Common.Interop.WBConfigMgr;
 
