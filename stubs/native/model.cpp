@@ -287,6 +287,13 @@ std::set<uint64_t> regionNodes(Container* c, const RegionData& r) {
     return s;
 }
 
+int regionDimension(Region* r) {
+    int d = 0;
+    for (uint64_t id : r->elems)
+        if (Element* e = r->c->elems.find(id)) d = std::max(d, dimensionOf(e->type));
+    return d;
+}
+
 MeshData extract(Container* c, const std::vector<Region*>& regions) {
     MeshData d;
     std::set<uint64_t> nodes, elems, ids;
@@ -339,6 +346,22 @@ Region* newRegion(Container* c, uint64_t id, int kind, std::vector<uint64_t> nod
     r.elems.assign(elems.begin(), std::unique(elems.begin(), elems.end()));
     if (nm) nm->regions.push_back(r.id);
     return c->regions.add(std::move(r));
+}
+
+Region* regionOrFail(Container* c, Handler* h, uint64_t id) {
+    Region* r = c->regions.find(id);
+    if (!r) fail(h, "No region " + std::to_string(id));
+    return r;
+}
+
+Region* entityRegion(Container* c, Handler* h, int32_t type, const std::vector<uint64_t>& ids, uint64_t id, int kind, NumMesh* nm) {
+    for (uint64_t e : ids) {
+        Element* elem = type == 0 ? nullptr : c->elems.find(e);
+        if (type == 0 ? c->nodes.find(e) != nullptr : elem && (type == 1 || dimensionOf(elem->type) == 2)) continue;
+        fail(h, std::string(type == 0 ? "No node " : type == 1 ? "No element " : "No 2-D element ") + std::to_string(e));
+        return nullptr;
+    }
+    return type == 0 ? newRegion(c, id, kind, ids, {}, nm) : newRegion(c, id, kind, {}, ids, nm);
 }
 
 void eraseRegion(Container* c, uint64_t id) {

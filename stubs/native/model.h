@@ -151,8 +151,12 @@ MeshData extract(Container* c, const std::vector<Region*>& regions);
 void writeItems(std::ostream& o, Container* c, const std::vector<Node*>& nodes, const std::vector<Element*>& elems,
                 const std::vector<Region*>& regions);
 Region* newRegion(Container* c, uint64_t id, int kind, std::vector<uint64_t> nodes, std::vector<uint64_t> elems, NumMesh* nm);
+Region* regionOrFail(Container* c, Handler* h, uint64_t id);
+// A region of the nodes (type 0), elements (1) or 2-D elements (2) given; an unknown one is an error.
+Region* entityRegion(Container* c, Handler* h, int32_t type, const std::vector<uint64_t>& ids, uint64_t id, int kind, NumMesh* nm);
 void eraseRegion(Container* c, uint64_t id);
 void deleteAllIndependent(Container* c);
+int regionDimension(Region* r);   // 0 for a node region, else the highest dimension among its elements
 std::set<uint64_t> regionNodes(Container* c, const RegionData& r);
 std::vector<uint64_t> meshNodes(Mesh* m);
 std::vector<uint64_t> meshElems(Mesh* m);
