@@ -149,10 +149,16 @@ namespace Melmedex.DataInterfaces
         }
 
         /// <summary>
-        /// The body is empty, so the values passed in by ref come back unchanged.
+        /// Fills both pointers with the native region's parallel buffers of bound region ids and their
+        /// senses, which the region keeps.
         /// </summary>
         public void GetOrientedBounds(ref nint bounds, ref nint senses)
         {
+            nint ids = bounds, signs = senses;
+            ExceptionWrapperHelper.ExecuteAndRethrowCaughtExceptionIfVoid(_exceptionWrapper,
+                () => IMeshRegion_GetOrientedBounds(meshRegion, ref ids, ref signs));
+            bounds = ids;
+            senses = signs;
         }
 
         /// <summary>
