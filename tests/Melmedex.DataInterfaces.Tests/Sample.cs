@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using Ans.ComponentSystem;
 using Melmedex.Common.Interop.AnsStdObjects;
 using Melmedex.Common.Interop.WBConfigMgr;
 using Melmedex.DataInterfaces;
@@ -25,6 +28,27 @@ namespace Melmedex.DataInterfaces.Tests
             var mesh = new AssemblyMesh();
             mesh.Resume(Root());
             return mesh;
+        }
+
+        public static readonly WBConfigurationMgr Config = new WBConfigurationMgr();
+        public static readonly WBMeshManager Manager = new WBMeshManager();
+
+        /// <summary>Runs the action with a pointer to the ids.</summary>
+        public static T WithIds<T>(Array ids, Func<IntPtr, T> action)
+        {
+            var handle = GCHandle.Alloc(ids, GCHandleType.Pinned);
+            try { return action(handle.AddrOfPinnedObject()); }
+            finally { handle.Free(); }
+        }
+
+        public static ulong[] Ids(this MeshRegionIterator regions)
+        {
+            return regions.Select(r => r.Id).ToArray();
+        }
+
+        public static long[] Items(this IListCpp list)
+        {
+            return Enumerable.Range(0, list.Count).Select(list.Item).ToArray();
         }
 
         public static MeshDataContainer Container(bool generateComponents = false)
