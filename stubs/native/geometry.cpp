@@ -157,22 +157,14 @@ API void VFRC_CreateVolumeFillCatalog(Catalog* rc, Catalog** created) {
 // Writes the catalog's regions, with the elements and nodes they use, in the mesh text format.
 API void VFRC_SaveToFile(Catalog* vf, const char16_t* fileName) {
     Container* c = vf->c;
-    std::vector<Region*> regions;
+    std::vector<Region*> regions = c->regions.found(vf->regions);
     std::set<uint64_t> nodes, elems;
-    for (uint64_t id : vf->regions)
-        if (Region* r = c->regions.find(id)) {
-            regions.push_back(r);
-            auto n = regionNodes(c, *r);
-            nodes.insert(n.begin(), n.end()), elems.insert(r->elems.begin(), r->elems.end());
-        }
-    std::vector<Node*> nodeList;
-    std::vector<Element*> elemList;
-    for (uint64_t id : nodes)
-        if (Node* n = c->nodes.find(id)) nodeList.push_back(n);
-    for (uint64_t id : elems)
-        if (Element* e = c->elems.find(id)) elemList.push_back(e);
+    for (Region* r : regions) {
+        auto n = regionNodes(c, *r);
+        nodes.insert(n.begin(), n.end()), elems.insert(r->elems.begin(), r->elems.end());
+    }
     std::ofstream o(fromBstr(fileName));
-    writeItems(o, c, nodeList, elemList, regions);
+    writeItems(o, c->nodes.found(nodes), c->elems.found(elems), regions);
     if (!o) fail(c->eh, "Cannot write " + fromBstr(fileName));
 }
 

@@ -55,13 +55,6 @@ template <class T, class Pick> std::vector<T*> pick(const Table<T>& table, Pick 
     return r;
 }
 
-template <class T> std::vector<T*> found(const Table<T>& table, const std::vector<uint64_t>& ids) {
-    std::vector<T*> r;
-    for (uint64_t id : ids)
-        if (T* p = table.find(id)) r.push_back(p);
-    return r;
-}
-
 void clear(Container* c) {
     c->nodes.byId.clear();
     c->elems.byId.clear();
@@ -315,7 +308,7 @@ MeshData extract(Container* c, const std::vector<Region*>& regions) {
     return d;
 }
 
-void writeItems(std::ostream& o, Container* c, const std::vector<Node*>& nodes, const std::vector<Element*>& elems,
+void writeItems(std::ostream& o, const std::vector<Node*>& nodes, const std::vector<Element*>& elems,
                 const std::vector<Region*>& regions) {
     o << std::setprecision(17);
     for (Node* n : nodes) o << "node " << n->id << ' ' << n->x << ' ' << n->y << ' ' << n->z << '\n';
@@ -500,7 +493,7 @@ API void* MDC_SaveToFile(Container* c, const char16_t* fileName, void*) {
     std::ostringstream o;
     o << "units " << unitName(c->unit) << '\n';
     auto group = [&](uint32_t asmId) {
-        writeItems(o, c, pick(c->nodes, [&](Node& n) { return n.asmId == asmId && !n.numerical; }),
+        writeItems(o, pick(c->nodes, [&](Node& n) { return n.asmId == asmId && !n.numerical; }),
                    pick(c->elems, [&](Element& e) { return e.asmId == asmId && !e.numerical; }),
                    pick(c->regions, [&](Region& r) { return r.asmId == asmId && !r.nm; }));
     };
@@ -533,11 +526,10 @@ API void* MDC_LoadFromFile(Container* c, const char16_t* fileName, void*) {
 API void* ACMONumericalMeshContainer_SaveToFile(NumHandle* h, const char16_t* fileName) {
     Container* c = h->c;
     std::ostringstream o;
-    std::vector<uint64_t> independentNodes(c->independentNodes.begin(), c->independentNodes.end());
-    writeItems(o, c, found(c->nodes, independentNodes), {}, {});
+    writeItems(o, c->nodes.found(c->independentNodes), {}, {});
     for (auto& nm : c->numMeshes) {
         o << "numerical\n";
-        writeItems(o, c, found(c->nodes, nm->nodes), found(c->elems, nm->elems), found(c->regions, nm->regions));
+        writeItems(o, c->nodes.found(nm->nodes), c->elems.found(nm->elems), c->regions.found(nm->regions));
     }
     writeFile(c, fromBstr(fileName), o.str());
     return nullptr;

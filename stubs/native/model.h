@@ -97,6 +97,12 @@ template <class T> struct Table {
     T* add(T&& v) { store.push_back(std::make_unique<T>(std::move(v))); return byId[store.back()->id] = store.back().get(); }
     uint64_t maxId() const { return byId.empty() ? 0 : byId.rbegin()->first; }
     std::vector<uint64_t> ids() const { std::vector<uint64_t> r; for (auto& p : byId) r.push_back(p.first); return r; }
+    template <class Ids> std::vector<T*> found(const Ids& ids) const {
+        std::vector<T*> r;
+        for (uint64_t id : ids)
+            if (T* p = find(id)) r.push_back(p);
+        return r;
+    }
 };
 template <class T> struct Cursor {
     std::vector<T> items; long pos = -1;
@@ -148,7 +154,7 @@ uint32_t addAsAssemblyMesh(Container* c, MeshData& d, const std::map<uint64_t, u
 uint64_t insert(Container* c, MeshData& d, uint32_t asmId, bool offset, const std::map<uint64_t, uint64_t>* renames,
                 NumMesh* nm, std::vector<Region*>* added);
 MeshData extract(Container* c, const std::vector<Region*>& regions);
-void writeItems(std::ostream& o, Container* c, const std::vector<Node*>& nodes, const std::vector<Element*>& elems,
+void writeItems(std::ostream& o, const std::vector<Node*>& nodes, const std::vector<Element*>& elems,
                 const std::vector<Region*>& regions);
 Region* newRegion(Container* c, uint64_t id, int kind, std::vector<uint64_t> nodes, std::vector<uint64_t> elems, NumMesh* nm);
 Region* regionOrFail(Container* c, Handler* h, uint64_t id);

@@ -78,10 +78,7 @@ bool isIndependentOf(NumMesh* nm, uint64_t id) {
 }  // namespace
 
 API RegionIterator* ACMONumericalMesh_IndependentRegions(NumMesh* nm) {
-    std::vector<Region*> regions;
-    for (uint64_t id : nm->regions)
-        if (Region* r = nm->c->regions.find(id)) regions.push_back(r);
-    return regionIterator(nm->c, regions);
+    return regionIterator(nm->c, nm->c->regions.found(nm->regions));
 }
 
 API Catalog* ACMONumericalMesh_RegionCatalog(NumMesh* nm) {

@@ -30,9 +30,7 @@ uint32_t addCatalog(Container* c, IRegionCatalog* rc) {
         fail(c->eh, "No region catalog");
         return 0;
     }
-    std::vector<Region*> regions;
-    for (uint64_t id : cat->regions)
-        if (Region* r = cat->c->regions.find(id)) regions.push_back(r);
+    std::vector<Region*> regions = cat->c->regions.found(cat->regions);
     MeshData d = extract(cat->c, regions);
     insert(c, d, 0, true, nullptr, nullptr, nullptr);
     return (uint32_t)regions.size();
@@ -102,10 +100,9 @@ API char16_t* IMeshRegion_Name(Region* r) { return toBstr(r->name); }
 API uint16_t IMeshRegion_Dimension(Region* r) { return (uint16_t)regionDimension(r); }
 
 API RegionIterator* IMeshRegion_GetBounds(Region* r) {
-    std::vector<Region*> children;
-    for (auto& ch : r->children)
-        if (Region* child = r->c->regions.find(ch.first)) children.push_back(child);
-    return regionIterator(r->c, children);
+    std::vector<uint64_t> children;
+    for (auto& ch : r->children) children.push_back(ch.first);
+    return regionIterator(r->c, r->c->regions.found(children));
 }
 
 API void IMeshRegion_GetOrientedBounds(Region* r, uint64_t** ids, int32_t** senses) {
