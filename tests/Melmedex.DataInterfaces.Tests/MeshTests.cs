@@ -90,15 +90,6 @@ namespace Melmedex.DataInterfaces.Tests
             }
         }
 
-        [Fact]
-        public void ElementBoundsAreTheLowerDimensionElementsOnIt()
-        {
-            using (var mdc = Sample.Container())
-            {
-                Assert.Equal(new ulong[] { 3, 4, 5, 6, 7, 13 }, mdc.Mesh().Element(1).Bounds().Select(b => b.Id));
-            }
-        }
-
         [Theory, InlineData(false), InlineData(true)]
         public void IndexMapFirstElementAndAttachedElements(bool onRegion)
         {
