@@ -119,9 +119,7 @@ API void ReplaceSkinComponents(void* collection, void* assemblyMesh) {
 API void RunExteriorFacesSelector(Topology* t, int32_t nSeeds, const int32_t* seeds, bool useMidNodes, double angle,
                                   int32_t* n, int32_t** entities) {
     Container* c = t->c;
-    std::vector<Element*> faces, todo;
-    for (auto& p : c->elems.byId)
-        if (dimensionOf(p.second->type) == 2) faces.push_back(p.second);
+    std::vector<Element*> faces = c->elems.where([](Element& e) { return dimensionOf(e.type) == 2; }), todo;
     std::set<uint64_t> found;
     for (int32_t i = 0; i < nSeeds; ++i) {
         Element* e = c->elems.find(seeds[i]);

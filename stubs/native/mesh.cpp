@@ -151,12 +151,10 @@ API NodeIterator* IElement_Nodes(Element* e) { return e ? nodeIterator(e->c, e->
 API ElementIterator* IElement_Bounds(Element* e) {
     ElementIterator* it = new ElementIterator();
     std::set<uint64_t> nodes(e->nodes.begin(), e->nodes.end());
-    for (auto& p : e->c->elems.byId) {
-        Element* b = p.second;
-        if (dimensionOf(b->type) < dimensionOf(e->type) &&
-            std::all_of(b->nodes.begin(), b->nodes.end(), [&](uint64_t n) { return nodes.count(n) > 0; }))
-            it->items.push_back(b);
-    }
+    it->items = e->c->elems.where([&](Element& b) {
+        return dimensionOf(b.type) < dimensionOf(e->type) &&
+               std::all_of(b.nodes.begin(), b.nodes.end(), [&](uint64_t n) { return nodes.count(n) > 0; });
+    });
     return it;
 }
 
@@ -208,10 +206,8 @@ API void FREE_ElementsAttachedToANode(AttachedElements* a) { delete a; }
 API Mesh* GET_IMesh(Container* c, uint32_t asmId) {
     if (!c || std::none_of(c->asmMeshes.begin(), c->asmMeshes.end(), [&](AsmMesh& a) { return a.id == asmId; })) return nullptr;
     Mesh* m = new Mesh{c, nullptr, true, false, {}, {}, nullptr};
-    for (auto& p : c->nodes.byId)
-        if (p.second->asmId == asmId) m->nodes.push_back(p.first);
-    for (auto& p : c->elems.byId)
-        if (p.second->asmId == asmId) m->elems.push_back(p.first);
+    for (Node* n : c->nodes.where([&](Node& n) { return n.asmId == asmId; })) m->nodes.push_back(n->id);
+    for (Element* e : c->elems.where([&](Element& e) { return e.asmId == asmId; })) m->elems.push_back(e->id);
     return m;
 }
 

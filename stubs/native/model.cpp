@@ -48,13 +48,6 @@ const char* unitName(int unit) {
     return "MKS";
 }
 
-template <class T, class Pick> std::vector<T*> pick(const Table<T>& table, Pick keep) {
-    std::vector<T*> r;
-    for (auto& p : table.byId)
-        if (keep(*p.second)) r.push_back(p.second);
-    return r;
-}
-
 void clear(Container* c) {
     c->nodes.byId.clear();
     c->elems.byId.clear();
@@ -466,9 +459,9 @@ API int32_t MDC_RemoveAssemblyMeshAtIndex(Container* c, void*, uint32_t asmMeshI
     auto it = std::find_if(c->asmMeshes.begin(), c->asmMeshes.end(), [&](AsmMesh& a) { return a.id == asmMeshId; });
     if (it == c->asmMeshes.end()) return 0;
     c->asmMeshes.erase(it);
-    for (Region* r : pick(c->regions, [&](Region& r) { return r.asmId == asmMeshId; })) eraseRegion(c, r->id);
-    for (Element* e : pick(c->elems, [&](Element& e) { return e.asmId == asmMeshId; })) c->elems.byId.erase(e->id);
-    for (Node* n : pick(c->nodes, [&](Node& n) { return n.asmId == asmMeshId; })) c->nodes.byId.erase(n->id);
+    for (Region* r : c->regions.where([&](Region& r) { return r.asmId == asmMeshId; })) eraseRegion(c, r->id);
+    for (Element* e : c->elems.where([&](Element& e) { return e.asmId == asmMeshId; })) c->elems.byId.erase(e->id);
+    for (Node* n : c->nodes.where([&](Node& n) { return n.asmId == asmMeshId; })) c->nodes.byId.erase(n->id);
     return 1;
 }
 
@@ -493,9 +486,9 @@ API void* MDC_SaveToFile(Container* c, const char16_t* fileName, void*) {
     std::ostringstream o;
     o << "units " << unitName(c->unit) << '\n';
     auto group = [&](uint32_t asmId) {
-        writeItems(o, pick(c->nodes, [&](Node& n) { return n.asmId == asmId && !n.numerical; }),
-                   pick(c->elems, [&](Element& e) { return e.asmId == asmId && !e.numerical; }),
-                   pick(c->regions, [&](Region& r) { return r.asmId == asmId && !r.nm; }));
+        writeItems(o, c->nodes.where([&](Node& n) { return n.asmId == asmId && !n.numerical; }),
+                   c->elems.where([&](Element& e) { return e.asmId == asmId && !e.numerical; }),
+                   c->regions.where([&](Region& r) { return r.asmId == asmId && !r.nm; }));
     };
     group(0);
     for (AsmMesh& a : c->asmMeshes) {

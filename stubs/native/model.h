@@ -97,6 +97,12 @@ template <class T> struct Table {
     T* add(T&& v) { store.push_back(std::make_unique<T>(std::move(v))); return byId[store.back()->id] = store.back().get(); }
     uint64_t maxId() const { return byId.empty() ? 0 : byId.rbegin()->first; }
     std::vector<uint64_t> ids() const { std::vector<uint64_t> r; for (auto& p : byId) r.push_back(p.first); return r; }
+    template <class Keep> std::vector<T*> where(Keep keep) const {
+        std::vector<T*> r;
+        for (auto& p : byId)
+            if (keep(*p.second)) r.push_back(p.second);
+        return r;
+    }
     template <class Ids> std::vector<T*> found(const Ids& ids) const {
         std::vector<T*> r;
         for (uint64_t id : ids)

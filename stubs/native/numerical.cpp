@@ -145,8 +145,8 @@ API Region* ACMONumericalMesh_SetConnectorPointPinBall(NumMesh* nm, uint64_t reg
     Region* r = source(nm, regionId);
     if (!r) return nullptr;
     r->nodes.clear(), r->elems.clear();
-    for (auto& p : nm->c->nodes.byId)
-        if (std::hypot(p.second->x - x, p.second->y - y, p.second->z - z) <= radius) r->nodes.push_back(p.first);
+    for (Node* n : nm->c->nodes.where([&](Node& n) { return std::hypot(n.x - x, n.y - y, n.z - z) <= radius; }))
+        r->nodes.push_back(n->id);
     return r;
 }
 

@@ -5,10 +5,7 @@
 
 namespace {
 std::vector<Region*> ofKind(Container* c, int kind) {
-    std::vector<Region*> r;
-    for (auto& p : c->regions.byId)
-        if (p.second->kind == kind) r.push_back(p.second);
-    return r;
+    return c->regions.where([&](Region& r) { return r.kind == kind; });
 }
 
 NativeList* listOf(const std::vector<uint64_t>& ids) {
@@ -44,15 +41,10 @@ uint32_t addOwnersMesh(Container* c, Container* owner, uint32_t asmId, IListCpp*
         fail(c->eh, "No assembly mesh " + std::to_string(asmId));
         return 0;
     }
-    std::vector<Region*> regions;
-    for (auto& p : owner->regions.byId)
-        if (p.second->asmId == asmId) regions.push_back(p.second);
-    MeshData d = extract(owner, regions);
+    MeshData d = extract(owner, owner->regions.where([&](Region& r) { return r.asmId == asmId; }));
     d.nodes.clear(), d.elems.clear();
-    for (auto& p : owner->nodes.byId)
-        if (p.second->asmId == asmId) d.nodes.push_back(*p.second);
-    for (auto& p : owner->elems.byId)
-        if (p.second->asmId == asmId) d.elems.push_back(*p.second);
+    for (Node* n : owner->nodes.where([&](Node& n) { return n.asmId == asmId; })) d.nodes.push_back(*n);
+    for (Element* e : owner->elems.where([&](Element& e) { return e.asmId == asmId; })) d.elems.push_back(*e);
     d.defeatured = a->defeatured;
     std::vector<Region*> added;
     uint32_t id = addAsAssemblyMesh(c, d, nullptr, false, &added);
@@ -144,12 +136,11 @@ API void MDC_GetAcmoToMdcRegionRelations(Container* c, void** acmoIds, void** md
     auto* acmo = new AnsColl<uint32_t>();
     auto* mdc = new AnsColl<uint32_t>();
     auto* dims = new AnsColl<int32_t>();
-    for (auto& p : c->regions.byId)
-        if (p.second->asmId && p.second->acmo) {
-            acmo->items.push_back((uint32_t)p.second->acmo);
-            mdc->items.push_back((uint32_t)p.first);
-            dims->items.push_back(regionDimension(p.second));
-        }
+    for (Region* r : c->regions.where([](Region& r) { return r.asmId && r.acmo; })) {
+        acmo->items.push_back((uint32_t)r->acmo);
+        mdc->items.push_back((uint32_t)r->id);
+        dims->items.push_back(regionDimension(r));
+    }
     *acmoIds = acmo, *mdcIds = mdc, *dimensions = dims;
 }
 
