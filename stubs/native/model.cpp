@@ -2,6 +2,7 @@
 // and the container's core (create, free, assembly meshes, units, save and load).
 #include "model.h"
 #include <algorithm>
+#include <cctype>
 #include <cstdlib>
 #include <cstring>
 #include <fstream>
@@ -164,7 +165,7 @@ bool readFile(const std::string& path, Handler* h, int& unit, std::vector<Group>
             std::vector<uint64_t>* into = nullptr;
             while (ok && s >> word) {
                 if (word == "node" || word == "element") into = word == "node" ? &r.nodes : &r.elems;
-                else if (into) into->push_back(std::stoull(word));
+                else if (into && isdigit((unsigned char)word[0])) into->push_back(std::stoull(word));
                 else ok = false;
             }
             d.regions.push_back(r);

@@ -13,6 +13,7 @@
 #define API extern "C" __attribute__((visibility("default")))
 
 typedef int32_t HRESULT;
+const HRESULT E_INVALIDARG = (HRESULT)0x80070057;
 struct GUID { uint32_t d1; uint16_t d2, d3; uint8_t d4[8]; };
 
 // COM interfaces as native code sees them: the three IUnknown slots, then the methods in declaration order.
@@ -54,12 +55,20 @@ template <class Iface> struct ComObject : Iface {
 template <class T> struct AnsColl final : ComObject<IAnsColl<T>> {
     std::vector<T> items;
     HRESULT get_Count(uint32_t* out) override { *out = (uint32_t)items.size(); return 0; }
-    HRESULT get_Item(uint32_t index, T* out) override { *out = items.at(index - 1); return 0; }
+    HRESULT get_Item(uint32_t index, T* out) override {
+        if (index < 1 || index > items.size()) return E_INVALIDARG;
+        *out = items[index - 1];
+        return 0;
+    }
 };
 struct NativeList final : ComObject<IListCpp> {
     std::vector<int64_t> items;
     HRESULT get_Count(int32_t* out) override { *out = (int32_t)items.size(); return 0; }
-    HRESULT Item(int32_t index, int64_t* out) override { *out = items.at(index); return 0; }
+    HRESULT Item(int32_t index, int64_t* out) override {
+        if (index < 0 || index >= (int32_t)items.size()) return E_INVALIDARG;
+        *out = items[index];
+        return 0;
+    }
     HRESULT Add(int64_t value) override { items.push_back(value); return 0; }
 };
 

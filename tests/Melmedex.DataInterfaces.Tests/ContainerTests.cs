@@ -85,6 +85,15 @@ namespace Melmedex.DataInterfaces.Tests
                 Assert.Equal("NMM", mdc.GetUnitSystem());
                 Assert.Throws<InvalidOperationException>(() => mdc.GetAssemblyMeshIdAtIndex(1));
                 Assert.Throws<InvalidOperationException>(() => mdc.Load(Path.Combine(Path.GetTempPath(), "no-such-container"), new WBMeshManager()));
+
+                var root = Sample.Root() + "Bad";
+                File.WriteAllText(root + ".mesh", "node 1 0 0 0\nelement 1 kTet4 1 1 1\n");
+                var bad = new AssemblyMesh();
+                bad.Resume(root);
+                var line = Assert.Throws<InvalidOperationException>(() => mdc.AddAssemblyMesh(bad, Sample.Config, Sample.Manager, MDC_MeshType.MDC_GeneratedMesh));
+                Assert.Contains(".mesh:2", line.Message);
+                Assert.Throws<InvalidOperationException>(() => mdc.AddAssemblyMesh(new AssemblyMesh(), Sample.Config, Sample.Manager, MDC_MeshType.MDC_GeneratedMesh));
+                Assert.Equal(1, mdc.GetNumberOfAssemblyMeshes());
                 Assert.Equal(12ul, mdc.Mesh().NbNodes);
             }
         }
