@@ -32,6 +32,13 @@ uint64_t indexOf(const std::vector<uint64_t>& ids, uint64_t id) {
     return it != ids.end() && *it == id ? it - ids.begin() : UINT64_MAX;
 }
 
+// The item with that id when the mesh holds it; the container's mesh holds every item without listing them.
+template <class T> T* inMesh(Mesh* m, const Table<T>& table, std::vector<uint64_t> (*ids)(Mesh*), uint64_t id) {
+    if (m->all) return table.find(id);
+    auto held = ids(m);
+    return std::binary_search(held.begin(), held.end(), id) ? table.find(id) : nullptr;
+}
+
 uint64_t idAt(const std::vector<uint64_t>& ids, uint64_t index) { return index < ids.size() ? ids[index] : UINT64_MAX; }
 }  // namespace
 
@@ -159,15 +166,13 @@ API ElementIterator* IElement_Bounds(Element* e) {
 }
 
 API Node* IMesh_INode(Mesh* m, uint64_t id) {
-    auto ids = meshNodes(m);
-    if (std::binary_search(ids.begin(), ids.end(), id)) return m->c->nodes.find(id);
+    if (Node* n = inMesh(m, m->c->nodes, meshNodes, id)) return n;
     fail(handlerOf(m), "No node " + std::to_string(id) + " in this mesh");
     return nullptr;
 }
 
 API Element* IMeshRegion_IElement(Mesh* m, uint64_t id) {
-    auto ids = meshElems(m);
-    if (std::binary_search(ids.begin(), ids.end(), id)) return m->c->elems.find(id);
+    if (Element* e = inMesh(m, m->c->elems, meshElems, id)) return e;
     fail(handlerOf(m), "No element " + std::to_string(id) + " in this mesh");
     return nullptr;
 }

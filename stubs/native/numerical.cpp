@@ -34,11 +34,11 @@ uint64_t pointNode(Region* point) {
     return nodes.empty() ? 0 : *nodes.begin();
 }
 
-Node* newNode(NumMesh* nm, double x, double y, double z) {
+// A node of the numerical meshes at that point, with the largest node id + 1.
+Node* newNode(Container* c, double x, double y, double z) {
     Node n;
-    n.id = nm->c->nodes.maxId() + 1, n.x = x, n.y = y, n.z = z, n.numerical = true;
-    nm->nodes.push_back(n.id);
-    return nm->c->nodes.add(std::move(n));
+    n.id = c->nodes.maxId() + 1, n.x = x, n.y = y, n.z = z, n.numerical = true;
+    return c->nodes.add(std::move(n));
 }
 
 uint64_t newElement(NumMesh* nm, int type, std::vector<uint64_t> nodes) {
@@ -210,7 +210,9 @@ API Region* ACMONumericalMesh_CreatePointMeshRegionOnExistingNode(NumMesh* nm, u
 
 API Region* ACMONumericalMesh_CreatePointMeshRegion(NumMesh* nm, double x, double y, double z, int32_t createElement, uint64_t newId) {
     if (!idFree(nm, newId)) return nullptr;
-    return ACMONumericalMesh_CreatePointMeshRegionOnExistingNode(nm, newNode(nm, x, y, z)->id, createElement, newId);
+    Node* node = newNode(nm->c, x, y, z);
+    nm->nodes.push_back(node->id);
+    return ACMONumericalMesh_CreatePointMeshRegionOnExistingNode(nm, node->id, createElement, newId);
 }
 
 API void ACMONumericalMesh_AddIndependentMeshRegion(NumMesh* nm, uint64_t id) {
@@ -232,10 +234,9 @@ API void ACMONumericalMesh_DeleteIndependentMeshRegion(NumMesh* nm, uint64_t id)
 }
 
 API Node* MDC_CreateIndependentNode(NumHandle* h, double x, double y, double z) {
-    Node n;
-    n.id = h->c->nodes.maxId() + 1, n.x = x, n.y = y, n.z = z, n.numerical = true;
-    h->c->independentNodes.insert(n.id);
-    return h->c->nodes.add(std::move(n));
+    Node* node = newNode(h->c, x, y, z);
+    h->c->independentNodes.insert(node->id);
+    return node;
 }
 
 API int32_t MDC_DeleteIndependentNode(NumHandle* h, int32_t id) {
