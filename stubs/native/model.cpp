@@ -168,6 +168,7 @@ bool readFile(const std::string& path, Handler* h, int& unit, std::vector<Group>
                 else if (into && isdigit((unsigned char)word[0])) into->push_back(std::stoull(word));
                 else ok = false;
             }
+            std::sort(r.nodes.begin(), r.nodes.end()), std::sort(r.elems.begin(), r.elems.end());
             d.regions.push_back(r);
         } else if (word == "child") {
             uint64_t parent, child;

@@ -7,7 +7,8 @@ namespace Melmedex.DataInterfaces.Tests
 {
     /// <summary>
     /// Each query runs on the container's mesh (bulk queries) and on the mesh of region 4, which holds
-    /// the quadrilaterals 5 and 10 and their nodes 1 to 6 (queries through a cached mesh).
+    /// the quadrilaterals 5 and 10 (listed out of order in the file) and their nodes 1 to 6 (queries through
+    /// a cached mesh).
     /// </summary>
     public class MeshTests
     {
