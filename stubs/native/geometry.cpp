@@ -4,7 +4,6 @@
 #include <algorithm>
 #include <cmath>
 #include <cstdlib>
-#include <fstream>
 #include <mutex>
 
 namespace {
@@ -152,18 +151,13 @@ API void VFRC_CreateVolumeFillCatalog(Catalog* rc, Catalog** created) {
     *created = c->catalogs.back().get();
 }
 
-// Writes the catalog's regions, with the elements and nodes they use, in the mesh text format.
+// Writes the catalog's regions, with the elements and nodes they use, as a container of them alone saves itself.
 API void VFRC_SaveToFile(Catalog* vf, const char16_t* fileName) {
-    Container* c = vf->c;
-    std::vector<Region*> regions = c->regions.found(vf->regions);
-    std::set<uint64_t> nodes, elems;
-    for (Region* r : regions) {
-        auto n = regionNodes(c, *r);
-        nodes.insert(n.begin(), n.end()), elems.insert(r->elems.begin(), r->elems.end());
-    }
-    std::ofstream o(fromBstr(fileName));
-    writeItems(o, c->nodes.found(nodes), c->elems.found(elems), regions);
-    if (!o) fail(c->eh, "Cannot write " + fromBstr(fileName));
+    Container saved;
+    MeshData d = extract(vf->c, vf->c->regions.found(vf->regions));
+    saved.eh = vf->c->eh, saved.unit = vf->c->unit;
+    insert(&saved, d, 0, false, nullptr, nullptr, nullptr);
+    MDC_SaveToFile(&saved, fileName, nullptr);
 }
 
 API void VFRC_AddVolumeFillAssemblyMesh(Container* c, void*, void* assemblyMesh, void*) {

@@ -181,5 +181,6 @@ int regionDimension(Region* r);   // 0 for a node region, else the highest dimen
 std::set<uint64_t> regionNodes(Container* c, const RegionData& r);
 std::vector<uint64_t> meshNodes(Mesh* m);
 std::vector<uint64_t> meshElems(Mesh* m);
+API void* MDC_SaveToFile(Container* c, const char16_t* fileName, void*);
 RegionIterator* regionIterator(Container* c, const std::vector<Region*>& regions);
 std::vector<int64_t> readList(IListCpp* list);

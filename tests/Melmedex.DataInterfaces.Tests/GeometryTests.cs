@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using Ans.ComponentSystem;
 using Melmedex.Common.Interop.AnsStdObjects;
 using Xunit;
 
@@ -119,6 +120,11 @@ region 4 0 component Mixed element 1 4 5
                 Assert.Equal(new ulong[] { 1, 2, 3 }, target.ComponentRegions().Ids().Concat(target.PrincipalRegions().Ids()).Concat(target.PartRegions().Ids()).OrderBy(i => i));
                 Assert.Equal(new ulong[] { 1, 2 }, target.Mesh().GetElementIds().OrderBy(i => i));
                 Assert.Equal(12ul, target.Mesh().NbNodes);
+                // Region 1's child 4 (2-D) is not in the catalog; the coordinates stay in NMM.
+                IListCpp ids = new ListCpp(), senses = new ListCpp();
+                target.MeshRegionTopology().GetRegionChildren(1, ref ids, ref senses);
+                Assert.Empty(ids.Items());
+                Assert.Equal("NMM", target.GetUnitSystem());
             }
         }
     }
