@@ -58,6 +58,22 @@ void clear(Container* c) {
     for (auto& nm : c->numMeshes) nm->regions.clear(), nm->nodes.clear(), nm->elems.clear();
 }
 
+// Reads lists of ids, each after its word, up to the end of the line.
+bool readIds(std::istream& s, const std::map<std::string, std::vector<uint64_t>*>& lists) {
+    std::vector<uint64_t>* into = nullptr;
+    for (std::string word; s >> word;) {
+        if (lists.count(word)) into = lists.at(word);
+        else if (into && isdigit((unsigned char)word[0])) into->push_back(std::stoull(word));
+        else return false;
+    }
+    return true;
+}
+
+void writeIds(std::ostream& o, const char* word, const std::vector<uint64_t>& ids) {
+    o << ' ' << word;
+    for (uint64_t id : ids) o << ' ' << id;
+}
+
 bool writeFile(Container* c, const std::string& path, const std::string& text) {
     std::ofstream o(path);
     if (o << text) return true;
@@ -161,15 +177,14 @@ bool readFile(const std::string& path, Handler* h, int& unit, std::vector<Group>
             d.elems.push_back(e);
         } else if (word == "region") {
             RegionData r;
-            ok = (bool)(s >> r.id >> r.acmo >> word >> r.name) && (r.kind = lookup(kKinds, 4, word)) >= 0;
-            std::vector<uint64_t>* into = nullptr;
-            while (ok && s >> word) {
-                if (word == "node" || word == "element") into = word == "node" ? &r.nodes : &r.elems;
-                else if (into && isdigit((unsigned char)word[0])) into->push_back(std::stoull(word));
-                else ok = false;
-            }
+            ok = (bool)(s >> r.id >> r.acmo >> word >> r.name) && (r.kind = lookup(kKinds, 4, word)) >= 0 &&
+                 readIds(s, {{"node", &r.nodes}, {"element", &r.elems}});
             std::sort(r.nodes.begin(), r.nodes.end()), std::sort(r.elems.begin(), r.elems.end());
             d.regions.push_back(r);
+        } else if (word == "interface") {
+            RegionData* r = d.regions.empty() ? nullptr : &d.regions.back();
+            ok = r && readIds(s, {{"regions", &r->sourceRegions}, {"source", &r->sourceSide}, {"target", &r->targetSide}});
+            if (ok) r->isInterface = true;
         } else if (word == "child") {
             uint64_t parent, child;
             int sense;
@@ -232,7 +247,7 @@ uint64_t insert(Container* c, MeshData& d, uint32_t asmId, bool offset, const st
     for (RegionData& data : d.regions) {
         Region r;
         static_cast<RegionData&>(r) = data;
-        r.id += rOff, r.c = c, r.asmId = asmId, r.nm = nm;
+        r.id += rOff, r.c = c, r.asmId = asmId, r.nm = nm, r.isInterface = r.isInterface && !offset;   // a copy is a plain region
         if (renames && renames->count(r.acmo)) r.acmo = renames->at(r.acmo);
         for (auto& n : r.nodes) n += nOff;
         for (auto& e : r.elems) e += eOff;
@@ -314,10 +329,12 @@ void writeItems(std::ostream& o, const std::vector<Node*>& nodes, const std::vec
     }
     for (Region* r : regions) {
         o << "region " << r->id << ' ' << r->acmo << ' ' << kKinds[r->kind] << ' ' << r->name;
-        if (!r->nodes.empty()) o << " node";
-        for (uint64_t n : r->nodes) o << ' ' << n;
-        if (!r->elems.empty() || r->nodes.empty()) o << " element";
-        for (uint64_t e : r->elems) o << ' ' << e;
+        if (!r->nodes.empty()) writeIds(o, "node", r->nodes);
+        if (!r->elems.empty() || r->nodes.empty()) writeIds(o, "element", r->elems);
+        o << '\n';
+        if (!r->isInterface) continue;
+        o << "interface";
+        writeIds(o, "regions", r->sourceRegions), writeIds(o, "source", r->sourceSide), writeIds(o, "target", r->targetSide);
         o << '\n';
     }
     for (Region* r : regions)

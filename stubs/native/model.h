@@ -87,6 +87,7 @@ struct RegionData {
     uint64_t id = 0, acmo = 0; int kind = kComponent; std::string name;
     std::vector<uint64_t> nodes, elems;                  // entities: node ids and element ids
     std::vector<std::pair<uint64_t, int>> children;      // child region id, sense
+    bool isInterface = false; std::vector<uint64_t> sourceRegions, sourceSide, targetSide;
 };
 // A view on a set of a container's nodes and elements: all of them, a region's, or a snapshot of ids.
 struct Mesh {
@@ -97,7 +98,6 @@ struct Region : RegionData {
     Container* c = nullptr; Handler* eh = nullptr; uint32_t asmId = 0; NumMesh* nm = nullptr;
     std::unique_ptr<Mesh> mesh;
     std::vector<uint64_t> boundIds; std::vector<int32_t> boundSenses;
-    bool isInterface = false; std::vector<uint64_t> sourceSide, targetSide, allSource;
 };
 // Items by id; an erased item lives on until the container is freed, so pointers handed out stay valid.
 template <class T> struct Table {

@@ -91,12 +91,12 @@ API Region* ACMONumericalMesh_CreateIndependentMeshRegion(NumMesh* nm, int32_t t
     return entityRegion(nm->c, handlerOf(nm), type, std::vector<uint64_t>(entities, entities + n), newId, kIndependent, nm);
 }
 
-// FullRegion (1): a copy of the region's elements; PointRegion (2): its nodes.
+// FullRegion (1): a copy of the region (its nodes and elements); PointRegion (2): its nodes.
 API Region* ACMONumericalMesh_CreateOverlayMeshRegion(NumMesh* nm, uint64_t id, int32_t regionType, uint64_t newId) {
     Region* r = source(nm, id);
     if (!r) return nullptr;
     auto nodes = regionNodes(nm->c, *r);
-    return regionType == 1 ? independent(nm, newId, {}, r->elems) : independent(nm, newId, {nodes.begin(), nodes.end()}, {});
+    return regionType == 1 ? independent(nm, newId, r->nodes, r->elems) : independent(nm, newId, {nodes.begin(), nodes.end()}, {});
 }
 
 API Region* ACMONumericalMesh_CreateAugmentedOverlayMeshRegion(NumMesh* nm, uint64_t underneathId, uint64_t pointId, uint64_t newId) {
@@ -161,7 +161,7 @@ API Region* ACMONumericalMesh_CreateInterfaceMeshRegions(NumMesh* nm, int32_t nS
     both.insert(both.end(), targetSide.begin(), targetSide.end());
     Region* r = independent(nm, newId, {}, isSymmetric ? both : sourceSide);
     r->isInterface = true, r->sourceSide = sourceSide, r->targetSide = targetSide;
-    for (Region* s : from) r->allSource.insert(r->allSource.end(), s->elems.begin(), s->elems.end());
+    r->sourceRegions.assign(sourceIds, sourceIds + nSource);
     return r;
 }
 
@@ -171,8 +171,10 @@ API void ACMONumericalMesh_ChangeInterfaceMeshRegionsActiveElements(NumMesh* nm,
     Region* r = source(nm, id);
     if (r && !r->isInterface) fail(handlerOf(nm), "Region " + std::to_string(id) + " is not an interface region");
     if (!r || !r->isInterface) return;
-    std::vector<uint64_t> elems = returnType == 5 ? r->allSource : returnType % 2 == 1 ? r->sourceSide : r->targetSide;
+    std::vector<uint64_t> elems = returnType == 5 ? std::vector<uint64_t>() : returnType % 2 == 1 ? r->sourceSide : r->targetSide;
     if (returnType == 0) elems.insert(elems.begin(), r->sourceSide.begin(), r->sourceSide.end());
+    for (Region* s : nm->c->regions.found(returnType == 5 ? r->sourceRegions : std::vector<uint64_t>()))
+        elems.insert(elems.end(), s->elems.begin(), s->elems.end());
     std::sort(elems.begin(), elems.end());
     r->elems.assign(elems.begin(), std::unique(elems.begin(), elems.end()));
 }

@@ -59,6 +59,7 @@ namespace Melmedex.DataInterfaces.Tests
 
                 Assert.Equal(new ulong[] { 1, 2, 3, 4, 5, 6, 13 }, Nodes(nm.CreateConnectorMeshRegion(6, augmented.Id)));
                 Assert.Equal(new ulong[] { 5, 10 }, Sample.WithIds(new ulong[] { 1, 4 }, p => Elements(nm.CreateFSIMeshRegion(2, p))));
+                Assert.Equal(new ulong[] { 1 }, Nodes(nm.CreateOverlayMeshRegion(6, OverlayRegionType.FullRegion)));
             }
         }
 
@@ -208,6 +209,9 @@ namespace Melmedex.DataInterfaces.Tests
                 var nm = mdc.GetOrCreateNumericalMesh();
                 nm.CreatePointMeshRegion(7.0, 8.0, 9.0, true);
                 nm.CreateOverlayMeshRegion(4, OverlayRegionType.PointRegion, 40);
+                var left = Sample.WithIds(new[] { 3 }, p => mdc.CreateComponentMeshRegion(MeshRegionType.elementFace, 1, p));
+                Assert.Equal(42ul, Sample.WithIds(new ulong[] { 4 }, source => Sample.WithIds(new[] { left.Id },
+                    target => nm.CreateInterfaceMeshRegions(1, source, 1, target, 0.1, false))).Id);
                 mdc.CreateIndependentNode(mdc.NumericalMeshContainer, 1, 1, 1);
                 mdc.Save(root, Sample.Manager);
             }
@@ -215,7 +219,11 @@ namespace Melmedex.DataInterfaces.Tests
             {
                 loaded.Load(root, Sample.Manager);
                 var nm = loaded.GetOrCreateNumericalMesh();
-                Assert.Equal(new ulong[] { 7, 40 }, nm.IndependentRegions().Ids());
+                Assert.Equal(new ulong[] { 7, 40, 42 }, nm.IndependentRegions().Ids());
+                nm.ChangeInterfaceMeshRegionsActiveElements(42, MeshReturnType.Target);
+                Assert.Equal(new ulong[] { 3 }, Elements(loaded.Region(42)));
+                nm.ChangeInterfaceMeshRegionsActiveElements(42, MeshReturnType.AllSourceElements);
+                Assert.Equal(new ulong[] { 5, 10 }, Elements(loaded.Region(42)));
                 Assert.Equal(new ulong[] { 15 }, Elements(loaded.Region(7)));
                 Assert.Equal(new ulong[] { 1, 2, 3, 4, 5, 6 }, Nodes(loaded.Region(40)));
                 loaded.Mesh().Node(13).xyz(out var x, out var y, out var z);
