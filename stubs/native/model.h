@@ -87,7 +87,7 @@ struct RegionData {
     uint64_t id = 0, acmo = 0; int kind = kComponent; std::string name;
     std::vector<uint64_t> nodes, elems;                  // entities: node ids and element ids
     std::vector<std::pair<uint64_t, int>> children;      // child region id, sense
-    bool isInterface = false; std::vector<uint64_t> sourceRegions, sourceSide, targetSide;
+    bool isInterface = false; std::vector<uint64_t> sourceRegions, sourceSide, targetSide;   // an interface region's
 };
 // A view on a set of a container's nodes and elements: all of them, a region's, or a snapshot of ids.
 struct Mesh {
