@@ -209,7 +209,7 @@ API void FREE_ElementIdPtr(uint64_t* ids) { free(ids); }
 API void FREE_ElementsAttachedToANode(AttachedElements* a) { delete a; }
 
 API Mesh* GET_IMesh(Container* c, uint32_t asmId) {
-    if (!c || std::none_of(c->asmMeshes.begin(), c->asmMeshes.end(), [&](AsmMesh& a) { return a.id == asmId; })) return nullptr;
+    if (!c || !asmMesh(c, asmId)) return nullptr;
     Mesh* m = new Mesh{c, nullptr, true, false, {}, {}, nullptr};
     for (Node* n : c->nodes.where([&](Node& n) { return n.asmId == asmId; })) m->nodes.push_back(n->id);
     for (Element* e : c->elems.where([&](Element& e) { return e.asmId == asmId; })) m->elems.push_back(e->id);

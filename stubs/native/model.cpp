@@ -275,6 +275,11 @@ uint32_t addAsAssemblyMesh(Container* c, MeshData& d, const std::map<uint64_t, u
     return a.id;
 }
 
+AsmMesh* asmMesh(Container* c, uint32_t id) {
+    auto it = std::find_if(c->asmMeshes.begin(), c->asmMeshes.end(), [&](AsmMesh& a) { return a.id == id; });
+    return it == c->asmMeshes.end() ? nullptr : &*it;
+}
+
 uint32_t addAssemblyMesh(Container* c, void* assemblyMesh, const std::map<uint64_t, uint64_t>* renames, bool generateComponents) {
     MeshData d;
     int unit = -2;
@@ -475,9 +480,9 @@ API uint32_t MDC_GetAssemblyMeshIdAtIndex(Container* c, int32_t index) {
 }
 
 API int32_t MDC_RemoveAssemblyMeshAtIndex(Container* c, void*, uint32_t asmMeshId) {
-    auto it = std::find_if(c->asmMeshes.begin(), c->asmMeshes.end(), [&](AsmMesh& a) { return a.id == asmMeshId; });
-    if (it == c->asmMeshes.end()) return 0;
-    c->asmMeshes.erase(it);
+    AsmMesh* a = asmMesh(c, asmMeshId);
+    if (!a) return 0;
+    c->asmMeshes.erase(c->asmMeshes.begin() + (a - c->asmMeshes.data()));
     for (Region* r : c->regions.where([&](Region& r) { return r.asmId == asmMeshId; })) eraseRegion(c, r->id);
     for (Element* e : c->elems.where([&](Element& e) { return e.asmId == asmMeshId; })) c->elems.byId.erase(e->id);
     for (Node* n : c->nodes.where([&](Node& n) { return n.asmId == asmMeshId; })) c->nodes.byId.erase(n->id);

@@ -164,6 +164,7 @@ void freeBstr(char16_t* b);
 uint32_t readAssemblyMeshFile(void* assemblyMesh, Handler* h, MeshData& data, int& unit);
 bool readFile(const std::string& path, Handler* h, int& unit, std::vector<Group>& groups);
 std::map<uint64_t, uint64_t> readRenames(void* pairColl);
+AsmMesh* asmMesh(Container* c, uint32_t id);   // nullptr when the container has no assembly mesh of that id
 uint32_t addAssemblyMesh(Container* c, void* assemblyMesh, const std::map<uint64_t, uint64_t>* renames, bool generateComponents);
 uint32_t addAsAssemblyMesh(Container* c, MeshData& d, const std::map<uint64_t, uint64_t>* renames, bool generateComponents, std::vector<Region*>* added);
 uint64_t insert(Container* c, MeshData& d, uint32_t asmId, bool offset, const std::map<uint64_t, uint64_t>* renames,

@@ -36,8 +36,8 @@ uint32_t addCatalog(Container* c, IRegionCatalog* rc) {
 // Copies what the owner's assembly mesh brought into c as a new assembly mesh, and appends the new ids of
 // its part and component regions to the two lists.
 uint32_t addOwnersMesh(Container* c, Container* owner, uint32_t asmId, IListCpp* parts, IListCpp* components) {
-    auto a = std::find_if(owner->asmMeshes.begin(), owner->asmMeshes.end(), [&](AsmMesh& m) { return m.id == asmId; });
-    if (a == owner->asmMeshes.end()) {
+    AsmMesh* a = asmMesh(owner, asmId);
+    if (!a) {
         fail(c->eh, "No assembly mesh " + std::to_string(asmId));
         return 0;
     }
@@ -187,7 +187,7 @@ API Region* MDC_CreateComponentMeshRegionFromNodes(Container* c, Mesh* context, 
 }
 
 API IListCpp* MDC_GetMeshComponents(Container* c, uint32_t asmId) {
-    if (std::none_of(c->asmMeshes.begin(), c->asmMeshes.end(), [&](AsmMesh& a) { return a.id == asmId; })) {
+    if (!asmMesh(c, asmId)) {
         fail(c->eh, "No assembly mesh " + std::to_string(asmId));
         return nullptr;
     }
