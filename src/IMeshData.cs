@@ -678,7 +678,8 @@ namespace Melmedex.DataInterfaces
 
         public bool MoveNext()
         {
-            return INodeIterator_Next(_nodeIterator);
+            // Dispose frees the native iterator, so a disposed iterator has no next node.
+            return _nodeIterator != IntPtr.Zero && INodeIterator_Next(_nodeIterator);
         }
 
         public void Reset()
@@ -720,9 +721,10 @@ namespace Melmedex.DataInterfaces
             try
             {
                 //release the unmanaged resource
-                if (_disposed == false && _meshCachedPtr != IntPtr.Zero)
+                if (_disposed == false)
                 {
-                    Free_IMeshCache(_meshCachedPtr);
+                    if (_meshCachedPtr != IntPtr.Zero)
+                        Free_IMeshCache(_meshCachedPtr);
                     _meshCachedPtr = IntPtr.Zero;
 
                     INodeIterator_Free(_nodeIterator);

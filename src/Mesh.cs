@@ -100,8 +100,8 @@ namespace Melmedex.DataInterfaces
         }
 
         /// <summary>
-        /// Wraps a pointer this class does not own. _needsDisposed stays false, so both Dispose and
-        /// the finalizer do nothing.
+        /// Wraps a pointer this class does not own. _needsDisposed stays false, so Dispose frees
+        /// only the exception wrapper, never the mesh.
         /// </summary>
         public Mesh(nint iPtr)
         {
@@ -394,9 +394,6 @@ namespace Melmedex.DataInterfaces
 
         private void Dispose(bool disposing)
         {
-            if (!_needsDisposed)
-                return;
-
             try
             {
                 // Prevent this from being called multiple times.
@@ -408,7 +405,7 @@ namespace Melmedex.DataInterfaces
                 }
                 // Unlike the wrapper cleanup, the native mesh is also freed from the finalizer,
                 // though only once, because _disposed is checked first.
-                if (!_disposed && _mesh != IntPtr.Zero)
+                if (!_disposed && _needsDisposed && _mesh != IntPtr.Zero)
                 {
                     FREE_IMesh(_mesh);
                 }

@@ -179,12 +179,18 @@ namespace Melmedex.DataInterfaces
                                  MDC_MeshType meshType, bool bGenerateComponents)
         {
             _ownsMeshDataContainer = true;
-            _meshDataContainer = MDC_CreateWithAssemblyMesh(Marshal.GetIUnknownForObject(assemblyMesh),
-                                                            Marshal.GetIUnknownForObject(cfgMgr),
-                                                            Marshal.GetIUnknownForObject(meshManager), 
+            IntPtr assemblyMeshPtr = Marshal.GetIUnknownForObject(assemblyMesh);
+            IntPtr configMgrPtr = Marshal.GetIUnknownForObject(cfgMgr);
+            IntPtr meshMgrPtr = Marshal.GetIUnknownForObject(meshManager);
+            _meshDataContainer = MDC_CreateWithAssemblyMesh(assemblyMeshPtr,
+                                                            configMgrPtr,
+                                                            meshMgrPtr, 
                                                             meshType, bGenerateComponents);
             CreateAndSetExceptionWrapper();
             InitializeMeshInterfaces();
+            Marshal.Release(assemblyMeshPtr);
+            Marshal.Release(configMgrPtr);
+            Marshal.Release(meshMgrPtr);
         }
 
         public MeshDataContainer(Melmedex.Common.Interop.WBConfigMgr.IWBConfigurationMgr cfgMgr)
@@ -260,12 +266,22 @@ namespace Melmedex.DataInterfaces
                                                 uint acmoId, IListCpp partRegions, 
                                             IListCpp componentRegions)
         {
-            ExceptionWrapperHelper.ExecuteAndRethrowCaughtExceptionIfVoid(_exceptionWrapper, () => 
+            IntPtr configMgrPtr = Marshal.GetIUnknownForObject(cfgMgr);
+            IntPtr meshMgrPtr = Marshal.GetIUnknownForObject(meshMgr);
+            try
             {
-                MDC_AddACMOMeshAsRegionTopology(_meshDataContainer, Marshal.GetIUnknownForObject(cfgMgr), 
-                                                Marshal.GetIUnknownForObject(meshMgr), mdc,
-                                                acmoId, partRegions, componentRegions);
-            });
+                ExceptionWrapperHelper.ExecuteAndRethrowCaughtExceptionIfVoid(_exceptionWrapper, () => 
+                {
+                    MDC_AddACMOMeshAsRegionTopology(_meshDataContainer, configMgrPtr, 
+                                                    meshMgrPtr, mdc,
+                                                    acmoId, partRegions, componentRegions);
+                });
+            }
+            finally
+            {
+                Marshal.Release(configMgrPtr);
+                Marshal.Release(meshMgrPtr);
+            }
         }
 
         public uint ProcessLegacyGeneratedMesh(Melmedex.Common.Interop.AnsStdObjects.IAssemblyMesh assemblyMesh,
@@ -587,10 +603,18 @@ namespace Melmedex.DataInterfaces
             {
                 MDC_DeleteAllIndependentMeshRegions(_numericalMeshContainer);
             });
-            return ExceptionWrapperHelper.ExecuteAndRethrowCaughtExceptionWithReturnType<bool>(_exceptionWrapper, () =>
+            IntPtr pMeshMgr = Marshal.GetIUnknownForObject(meshManager);
+            try
             {
-                return MDC_RemoveAssemblyMeshAtIndex(_meshDataContainer, Marshal.GetIUnknownForObject(meshManager), asmMeshId);
-            });
+                return ExceptionWrapperHelper.ExecuteAndRethrowCaughtExceptionWithReturnType<bool>(_exceptionWrapper, () =>
+                {
+                    return MDC_RemoveAssemblyMeshAtIndex(_meshDataContainer, pMeshMgr, asmMeshId);
+                });
+            }
+            finally
+            {
+                Marshal.Release(pMeshMgr);
+            }
         }
 
         public int GetNumberOfAssemblyMeshes()
@@ -633,10 +657,18 @@ namespace Melmedex.DataInterfaces
 
         public void Save(string fileRoot, Melmedex.Common.Interop.WBConfigMgr.IWBMeshManager meshManager)
         {
-            ExceptionWrapperHelper.ExecuteAndRethrowCaughtExceptionWithReturnType<IntPtr>(_exceptionWrapper, () =>
+            IntPtr pMeshMgr = Marshal.GetIUnknownForObject(meshManager);
+            try
             {
-                return MDC_SaveToFile(_meshDataContainer, (fileRoot + ".mshdatacnt"), Marshal.GetIUnknownForObject(meshManager));
-            });
+                ExceptionWrapperHelper.ExecuteAndRethrowCaughtExceptionWithReturnType<IntPtr>(_exceptionWrapper, () =>
+                {
+                    return MDC_SaveToFile(_meshDataContainer, (fileRoot + ".mshdatacnt"), pMeshMgr);
+                });
+            }
+            finally
+            {
+                Marshal.Release(pMeshMgr);
+            }
             ExceptionWrapperHelper.ExecuteAndRethrowCaughtExceptionWithReturnType<IntPtr>(_exceptionWrapper, () =>
             {
                 return ACMONumericalMeshContainer_SaveToFile(_numericalMeshContainer, fileRoot + ".nummshdatacnt");
@@ -645,10 +677,18 @@ namespace Melmedex.DataInterfaces
 
         public void Load(string fileRoot, Melmedex.Common.Interop.WBConfigMgr.IWBMeshManager meshManager)
         {
-            ExceptionWrapperHelper.ExecuteAndRethrowCaughtExceptionWithReturnType<IntPtr>(_exceptionWrapper, () =>
+            IntPtr pMeshMgr = Marshal.GetIUnknownForObject(meshManager);
+            try
             {
-                return MDC_LoadFromFile(_meshDataContainer, (fileRoot + ".mshdatacnt"), Marshal.GetIUnknownForObject(meshManager));
-            });
+                ExceptionWrapperHelper.ExecuteAndRethrowCaughtExceptionWithReturnType<IntPtr>(_exceptionWrapper, () =>
+                {
+                    return MDC_LoadFromFile(_meshDataContainer, (fileRoot + ".mshdatacnt"), pMeshMgr);
+                });
+            }
+            finally
+            {
+                Marshal.Release(pMeshMgr);
+            }
 
             InitializeMeshInterfaces();
             ExceptionWrapperHelper.ExecuteAndRethrowCaughtExceptionWithReturnType<IntPtr>(_exceptionWrapper, () =>

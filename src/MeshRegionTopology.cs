@@ -88,13 +88,10 @@ namespace Melmedex.DataInterfaces
             get { return _meshRegionTopology; }
         }
 
-        /// <summary>
-        /// This call does not go through the exception wrapper, so a native error recorded here
-        /// stays pending until the next checked call, which then throws it.
-        /// </summary>
         public void GetRegionChildren(ulong regionId, ref IListCpp childIds, ref IListCpp childSenses)
         {
             IMeshRegionTopology_OrientedChildren(_meshRegionTopology, regionId, ref childIds, ref childSenses);
+            ExceptionWrapperHelper.CheckAndThrowException(_exceptionWrapper);
         }
 
         public void GetRegionParents(ulong regionId, ref IListCpp childIds, ref IListCpp childSenses)
@@ -102,6 +99,7 @@ namespace Melmedex.DataInterfaces
             // The out parameters are named childIds and childSenses, but they receive the parent
             // ids and their orientation senses.
             IMeshRegionTopology_OrientedParents(_meshRegionTopology, regionId, ref childIds, ref childSenses);
+            ExceptionWrapperHelper.CheckAndThrowException(_exceptionWrapper);
         }
 
         #region Disposal

@@ -85,6 +85,9 @@ namespace Melmedex.DataInterfaces.Tests
                 Assert.Equal(new long[] { 1 }, parentSenses.Items());
 
                 Assert.Throws<InvalidOperationException>(() => topology.Region(99));
+                Assert.Throws<InvalidOperationException>(() => topology.GetRegionChildren(99, ref ids, ref senses));
+                Assert.Throws<InvalidOperationException>(() => topology.GetRegionParents(99, ref ids, ref senses));
+                Assert.Equal("Body2", topology.Region(2).RegionName);
             }
         }
 
