@@ -173,8 +173,8 @@ API void ACMONumericalMesh_ChangeInterfaceMeshRegionsActiveElements(NumMesh* nm,
     if (!r || !r->isInterface) return;
     std::vector<uint64_t> elems = returnType == 5 ? std::vector<uint64_t>() : returnType % 2 == 1 ? r->sourceSide : r->targetSide;
     if (returnType == 0) elems.insert(elems.begin(), r->sourceSide.begin(), r->sourceSide.end());
-    for (Region* s : nm->c->regions.found(returnType == 5 ? r->sourceRegions : std::vector<uint64_t>()))
-        elems.insert(elems.end(), s->elems.begin(), s->elems.end());
+    if (returnType == 5)
+        for (Region* s : nm->c->regions.found(r->sourceRegions)) elems.insert(elems.end(), s->elems.begin(), s->elems.end());
     std::sort(elems.begin(), elems.end());
     r->elems.assign(elems.begin(), std::unique(elems.begin(), elems.end()));
 }
