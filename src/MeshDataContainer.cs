@@ -100,7 +100,7 @@ namespace Melmedex.DataInterfaces
         [DllImport("Melmedex.Meshing.InterfaceWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
         private static extern IntPtr MDC_CreateComponentMeshRegion(IntPtr meshDataContainer, MeshRegionType type, int nEntities, IntPtr entityList);
         [DllImport("Melmedex.Meshing.InterfaceWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool MDC_RemoveAssemblyMeshAtIndex(IntPtr meshDataContgainer, IntPtr meshManager, uint asmMeshId);
+        private static extern bool MDC_RemoveAssemblyMeshAtIndex(IntPtr meshDataContainer, IntPtr meshManager, uint asmMeshId);
         [DllImport("Melmedex.Meshing.InterfaceWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
         private static extern IntPtr MDC_SaveToFile(IntPtr meshDataContainer, [MarshalAs(UnmanagedType.BStr)]string fileName, IntPtr meshManager);
         [DllImport("Melmedex.Meshing.InterfaceWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
@@ -121,9 +121,9 @@ namespace Melmedex.DataInterfaces
         private static extern uint MDC_GetAssemblyMeshIdAtIndex(IntPtr meshDataContainer, int index);
 
         [DllImport("Melmedex.Meshing.InterfaceWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern IntPtr GET_NumericalMeshSource(IntPtr numbericalMeshContainer);
+        private static extern IntPtr GET_NumericalMeshSource(IntPtr numericalMeshContainer);
         [DllImport("Melmedex.Meshing.InterfaceWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern IntPtr GET_NumericalMeshContainer(IntPtr meshDataContainer, IntPtr numbericalMeshContainer);
+        private static extern IntPtr GET_NumericalMeshContainer(IntPtr meshDataContainer, IntPtr numericalMeshContainer);
         [DllImport("Melmedex.Meshing.InterfaceWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
         private static extern IntPtr MDC_CreateIndependentNode(IntPtr numericalMeshContainer, double x, double y, double z);
         [DllImport("Melmedex.Meshing.InterfaceWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
@@ -696,7 +696,7 @@ namespace Melmedex.DataInterfaces
                 return ACMONumericalMeshContainer_LoadFromFile(_numericalMeshContainer, fileRoot + ".nummshdatacnt");
             });
 
-            //MeshDataContainer needs to set up numerical mesh pointer so that it can be retreived by calls to GetOrCreateNumericalMesh
+            //MeshDataContainer needs to set up numerical mesh pointer so that it can be retrieved by calls to GetOrCreateNumericalMesh
             IntPtr first_nummesh = Get_TheFirstNumericalMesh(_numericalMeshContainer);
             if (first_nummesh != IntPtr.Zero)
             {

@@ -113,7 +113,7 @@ namespace Melmedex.DataInterfaces
     {
         kGetElementsWithAnyNodeAttached    = 1, // Given a nodelist, get the element ids which have any node from the list attached to it
         kGetElementsWithAllNodesAttached   = 2, // Given a nodelist, get the element ids which have all the nodes from the list attached to it
-        kGetElementFacesWithOneNodeAttached = 3,// Given a nodelist, get the face ids from the elements that have atleast one node from the list attached to it
+        kGetElementFacesWithOneNodeAttached = 3,// Given a nodelist, get the face ids from the elements that have at least one node from the list attached to it
         kGetElementFacesWithAllNodesAttached= 4 // Given a nodelist, get the face ids from the elements that have all the nodes from the list attached to it
     }
 }
