@@ -13,8 +13,8 @@ namespace Melmedex.DataInterfaces
         /// </summary>
         void GetRegionChildren(ulong regionId, ref Ans.ComponentSystem.IListCpp childIds, ref Ans.ComponentSystem.IListCpp childSenses);
         /// <summary>
-        /// The lists here are named child lists but hold the parent region ids and their senses.
+        /// parentIds and parentSenses are parallel lists of the parent region ids and their senses.
         /// </summary>
-        void GetRegionParents(ulong regionId, ref Ans.ComponentSystem.IListCpp childIds, ref Ans.ComponentSystem.IListCpp childSenses);
+        void GetRegionParents(ulong regionId, ref Ans.ComponentSystem.IListCpp parentIds, ref Ans.ComponentSystem.IListCpp parentSenses);
     }
 }

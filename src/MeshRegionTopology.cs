@@ -94,11 +94,9 @@ namespace Melmedex.DataInterfaces
             ExceptionWrapperHelper.CheckAndThrowException(_exceptionWrapper);
         }
 
-        public void GetRegionParents(ulong regionId, ref IListCpp childIds, ref IListCpp childSenses)
+        public void GetRegionParents(ulong regionId, ref IListCpp parentIds, ref IListCpp parentSenses)
         {
-            // The out parameters are named childIds and childSenses, but they receive the parent
-            // ids and their orientation senses.
-            IMeshRegionTopology_OrientedParents(_meshRegionTopology, regionId, ref childIds, ref childSenses);
+            IMeshRegionTopology_OrientedParents(_meshRegionTopology, regionId, ref parentIds, ref parentSenses);
             ExceptionWrapperHelper.CheckAndThrowException(_exceptionWrapper);
         }
 
