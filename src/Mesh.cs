@@ -22,10 +22,10 @@ namespace Melmedex.DataInterfaces
         private bool _disposed;
 
         [DllImport("Melmedex.Meshing.InterfaceWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern void IMesh_SetExceptionHandlerPtr(nint _mesh,nint unmanagedExceptionWrapper);
+        private static extern void IMesh_SetExceptionHandlerPtr(nint mesh, nint unmanagedExceptionWrapper);
 
         [DllImport("Melmedex.Meshing.InterfaceWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern nint IMesh_GetExceptionHandlerPtr(nint _mesh);
+        private static extern nint IMesh_GetExceptionHandlerPtr(nint mesh);
         
         [DllImport("Melmedex.Meshing.InterfaceWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
         private static extern IntPtr IMeshRegion_IElement(IntPtr pThis, UInt64 id);
@@ -149,22 +149,22 @@ namespace Melmedex.DataInterfaces
             if (_mesh == IntPtr.Zero) return elementIDSet;
             if (IsBulkMeshQueriesSupported())
             {               
-                using (var eIdIteratorPtr = new ElementIdsByTypeIterator(
+                using (var elementIdIterator = new ElementIdsByTypeIterator(
                                      ExceptionWrapperHelper.ExecuteAndRethrowCaughtExceptionWithReturnType(_exceptionWrapper,
                                      () => IMesh_ElementsNodeConnectivityByTypeIterator(elementType, _mesh, false))))
                 {
-                    elementIDSet = eIdIteratorPtr.GetElementIds();
+                    elementIDSet = elementIdIterator.GetElementIds();
                 }
             }
             else
             {
-                using (var eIdIteratorPtr = new ElementIdsByTypeWithNodeConnectivityIMeshCachedIterator(
+                using (var elementIdIterator = new ElementIdsByTypeWithNodeConnectivityIMeshCachedIterator(
                                     ExceptionWrapperHelper.ExecuteAndRethrowCaughtExceptionWithReturnType(_exceptionWrapper,
                                     () => IMesh_ElementsByType(elementType, _mesh))))
                 {
-                    while (eIdIteratorPtr.MoveNext())
+                    while (elementIdIterator.MoveNext())
                     {
-                        var id = eIdIteratorPtr.GetCurrentElementId();
+                        var id = elementIdIterator.GetCurrentElementId();
                         elementIDSet.Add(id);
                     }
                 }
@@ -191,13 +191,13 @@ namespace Melmedex.DataInterfaces
             }
             else
             {
-                using (var eIdIteratorPtr = new ElementIdsByTypeWithNodeConnectivityIMeshCachedIterator(
+                using (var elementIdIterator = new ElementIdsByTypeWithNodeConnectivityIMeshCachedIterator(
                     ExceptionWrapperHelper.ExecuteAndRethrowCaughtExceptionWithReturnType(_exceptionWrapper,
                     () => IMesh_Elements(_mesh))))
                 {
-                    while (eIdIteratorPtr.MoveNext())
+                    while (elementIdIterator.MoveNext())
                     {
-                        var id = eIdIteratorPtr.GetCurrentElementId();
+                        var id = elementIdIterator.GetCurrentElementId();
                         elementIDSet.Add(id);
                     }
                 }
@@ -229,12 +229,12 @@ namespace Melmedex.DataInterfaces
             if (_mesh == System.IntPtr.Zero) return nodeIDSet; // empty set
             if (IsBulkMeshQueriesSupported())
             {
-                using (var eIdIteratorPtr = new NodeIdsIterator(
+                using (var nodeIdIterator = new NodeIdsIterator(
                                      ExceptionWrapperHelper.ExecuteAndRethrowCaughtExceptionWithReturnType(_exceptionWrapper,
                                      () => IMesh_NodeIdsAndCoordinatesIterator(_mesh, false))))
                 {
                     // This replaces the set created above with the one the iterator returns.
-                    nodeIDSet = eIdIteratorPtr.NodeIds();
+                    nodeIDSet = nodeIdIterator.NodeIds();
                 }
             }
             else
@@ -243,11 +243,11 @@ namespace Melmedex.DataInterfaces
                 // it.
                 var meshCached = ExceptionWrapperHelper.ExecuteAndRethrowCaughtExceptionWithReturnType(_exceptionWrapper,
                                   () => IMesh_CacheIMesh(_mesh));
-                using (var eIdIteratorPtr = new NodeIdsWithCoordinatesIMeshCachedIterator(
+                using (var nodeIdIterator = new NodeIdsWithCoordinatesIMeshCachedIterator(
                     ExceptionWrapperHelper.ExecuteAndRethrowCaughtExceptionWithReturnType(_exceptionWrapper,
                     () => IMesh_Nodes(meshCached)), meshCached))
                 {
-                    foreach (var n in eIdIteratorPtr)
+                    foreach (var n in nodeIdIterator)
                     {
                         nodeIDSet.Add(n.ID);
                     }
@@ -355,13 +355,13 @@ namespace Melmedex.DataInterfaces
             }
             else
             {
-                using (var eIdIteratorPtr = new ElementIdsByTypeWithNodeConnectivityIMeshCachedIterator(
+                using (var elementIdIterator = new ElementIdsByTypeWithNodeConnectivityIMeshCachedIterator(
                      ExceptionWrapperHelper.ExecuteAndRethrowCaughtExceptionWithReturnType(_exceptionWrapper,
                      () => IMesh_Elements(_mesh))))
                 {
-                    if (eIdIteratorPtr.MoveNext())
+                    if (elementIdIterator.MoveNext())
                     {
-                        eId = eIdIteratorPtr.GetCurrentElementId();
+                        eId = elementIdIterator.GetCurrentElementId();
                     }
                 }
             }

@@ -565,21 +565,21 @@ namespace Melmedex.DataInterfaces
 
 		public IMeshRegion CreateComponentMeshRegion(MeshRegionType type, int nEntities, IntPtr entityList)
         {
-            IntPtr intPtr = ExceptionWrapperHelper.ExecuteAndRethrowCaughtExceptionWithReturnType<IntPtr>(_exceptionWrapper, () =>
+            IntPtr regionPtr = ExceptionWrapperHelper.ExecuteAndRethrowCaughtExceptionWithReturnType<IntPtr>(_exceptionWrapper, () =>
             {
                 return MDC_CreateComponentMeshRegion(_meshDataContainer, type, nEntities, entityList);
             });
-            return new MeshRegion(intPtr);
+            return new MeshRegion(regionPtr);
         }
 
  
         public INode CreateIndependentNode(IntPtr numericalMeshContainer, double x, double y, double z)
         {
-            IntPtr intPtr = ExceptionWrapperHelper.ExecuteAndRethrowCaughtExceptionWithReturnType<IntPtr>(_exceptionWrapper, () =>
+            IntPtr nodePtr = ExceptionWrapperHelper.ExecuteAndRethrowCaughtExceptionWithReturnType<IntPtr>(_exceptionWrapper, () =>
             {
                 return MDC_CreateIndependentNode(numericalMeshContainer, x, y, z);
             });
-            return new INode(intPtr);
+            return new INode(nodePtr);
         }
 
         public bool DeleteIndependentNode(IntPtr numericalMeshContainer, int nodeId)

@@ -16,10 +16,10 @@ namespace Melmedex.DataInterfaces
 
         #region dll imports
         [DllImport("Melmedex.Meshing.InterfaceWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern void MRT_SetExceptionHandlerPtr(IntPtr _meshRegionTopology, IntPtr unmanagedExceptionWrapper);
+        private static extern void MRT_SetExceptionHandlerPtr(IntPtr meshRegionTopology, IntPtr unmanagedExceptionWrapper);
 
         [DllImport("Melmedex.Meshing.InterfaceWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern IntPtr MRT_GetExceptionHandlerPtr(IntPtr _meshRegionTopology);
+        private static extern IntPtr MRT_GetExceptionHandlerPtr(IntPtr meshRegionTopology);
 
         [DllImport("Melmedex.Meshing.InterfaceWrapper.dll", CallingConvention = CallingConvention.Cdecl)]
         private static extern IntPtr IMeshRegionTopology_Region(IntPtr meshRegionTopology, UInt64 id);
