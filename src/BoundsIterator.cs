@@ -75,9 +75,7 @@ namespace Melmedex.DataInterfaces
                 IntPtr iPtr = IElementIterator_Current(_elementIterator);
                 ulong id = IElement_Id(iPtr);
 
-                IElement newElement = new IElement(iPtr, id);
-                
-                return newElement;
+                return new IElement(iPtr, id);
             }
         }
 

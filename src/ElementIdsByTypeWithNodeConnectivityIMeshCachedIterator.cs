@@ -123,9 +123,7 @@ namespace Melmedex.DataInterfaces
                     newNodeIterator = new NodeIdsWithCoordinatesIMeshCachedIterator(iPtrNodes);
                 }
                 // The returned object owns the node iterator and should be disposed by the caller.
-                ElementNodeConnectivityNonBulk newElementNodeConnection = new ElementNodeConnectivityNonBulk(IElement_Id(iPtrElement), newNodeIterator);
-                
-                return newElementNodeConnection;
+                return new ElementNodeConnectivityNonBulk(IElement_Id(iPtrElement), newNodeIterator);
             }
         }
 

@@ -39,8 +39,7 @@ namespace Melmedex.DataInterfaces
                 // OverflowException. For example, -1 gives node id 0.
                 if (id < 0)
                     id = 0;
-                ulong newId = Convert.ToUInt64(id);
-                nodeIds.Add(newId);
+                nodeIds.Add(Convert.ToUInt64(id));
             }
             return nodeIds;
         }

@@ -33,7 +33,7 @@ namespace Melmedex.DataInterfaces
         {
             // Both counts are queried on the container handle rather than on _mesh, so they report
             // the assembly mesh totals.
-            get { return Convert.ToUInt64(IMesh_GetAssemblyMeshNodeIdsCount(_meshContainer)); }
+            get { return IMesh_GetAssemblyMeshNodeIdsCount(_meshContainer); }
         }
 
         public override UInt64 NbElements
@@ -304,8 +304,7 @@ namespace Melmedex.DataInterfaces
                 UInt64 id = INode_Id(nodeIterator);
                 double x, y, z;
                 INode_xyz(nodeIterator, out x, out y, out z);
-                Node pos = new Node(id, x, y, z);
-                return pos;
+                return new Node(id, x, y, z);
             }
         }
 
@@ -700,8 +699,7 @@ namespace Melmedex.DataInterfaces
                 UInt64 id = INode_Id(nodeIterator);
                 double x, y, z;
                 INode_xyz(nodeIterator, out x, out y, out z);
-                NodeIdWithCoordinates nodeCoords = new NodeIdWithCoordinates(id, x, y, z);  
-                return nodeCoords;
+                return new NodeIdWithCoordinates(id, x, y, z);
             }
         }
 
@@ -899,8 +897,7 @@ namespace Melmedex.DataInterfaces
                 // numNodesPerElement, which sets how many node ids are read from it.
                 IntPtr nodeConnectivityPtr = IElementNodesConnectivityByTypeIterator_CurrentNodeConnectivity(elementNodeConnectivityIterator, Convert.ToInt32(iCurrentIndex));
 
-                ElementNodeConnectivityBulk nodeConnectivity = new ElementNodeConnectivityBulk(elementId, nodeConnectivityPtr, numNodesPerElement);
-                return nodeConnectivity;
+                return new ElementNodeConnectivityBulk(elementId, nodeConnectivityPtr, numNodesPerElement);
             }
         }
 

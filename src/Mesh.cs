@@ -288,7 +288,7 @@ namespace Melmedex.DataInterfaces
             {
                 foreach (eElementType elmType in elements)
                 {
-                    yield return (elmType);
+                    yield return elmType;
                 }
             }
         }

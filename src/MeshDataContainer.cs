@@ -760,9 +760,9 @@ namespace Melmedex.DataInterfaces
             IntPtr acmoIds, mdcIds, regionTypes;
             MDC_GetAcmoToMdcRegionRelations(_meshDataContainer, out acmoIds, out mdcIds, out regionTypes);
 
-            Melmedex.Common.Interop.AnsCoreObjects.IAnsUINTColl acmoIdColl = (Melmedex.Common.Interop.AnsCoreObjects.IAnsUINTColl)System.Runtime.InteropServices.Marshal.GetObjectForIUnknown(acmoIds);
-            Melmedex.Common.Interop.AnsCoreObjects.IAnsUINTColl mdcIdsColl = (Melmedex.Common.Interop.AnsCoreObjects.IAnsUINTColl)System.Runtime.InteropServices.Marshal.GetObjectForIUnknown(mdcIds);
-            Melmedex.Common.Interop.AnsCoreObjects.IAnsIntColl regionTypesColl = (Melmedex.Common.Interop.AnsCoreObjects.IAnsIntColl)System.Runtime.InteropServices.Marshal.GetObjectForIUnknown(regionTypes);
+            Melmedex.Common.Interop.AnsCoreObjects.IAnsUINTColl acmoIdColl = (Melmedex.Common.Interop.AnsCoreObjects.IAnsUINTColl)Marshal.GetObjectForIUnknown(acmoIds);
+            Melmedex.Common.Interop.AnsCoreObjects.IAnsUINTColl mdcIdsColl = (Melmedex.Common.Interop.AnsCoreObjects.IAnsUINTColl)Marshal.GetObjectForIUnknown(mdcIds);
+            Melmedex.Common.Interop.AnsCoreObjects.IAnsIntColl regionTypesColl = (Melmedex.Common.Interop.AnsCoreObjects.IAnsIntColl)Marshal.GetObjectForIUnknown(regionTypes);
 
             uint count = acmoIdColl.Count;
             for (uint i = 1; i <= count; i++)
